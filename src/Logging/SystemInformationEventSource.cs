@@ -1,0 +1,35 @@
+using System.Diagnostics.Tracing;
+
+namespace Ixvevo.Bridge.Logging
+{
+    /// <summary>
+    /// Event source for the SysInfo service's client
+    /// </summary>
+    [EventSource(Name = "Ixvevo-Bridge-SystemInformation")]
+    public sealed class SystemInformationEventSource : EventSource, IHsaEventSource
+    {
+        public static readonly SystemInformationEventSource Log = new SystemInformationEventSource();
+
+        private SystemInformationEventSource()
+        {
+        }
+
+        [Event(1, Level = EventLevel.Error)]
+        public void Error(string message)
+        {
+            WriteEvent(1, message);
+        }
+
+        [Event(2, Level = EventLevel.Warning)]
+        public void Warn(string message)
+        {
+            WriteEvent(2, message);
+        }
+
+        [Event(3, Level = EventLevel.Informational)]
+        public void Info(string message)
+        {
+            WriteEvent(3, message);
+        }
+    }
+}
