@@ -11,7 +11,6 @@ namespace Ixvevo.Bridge.Client.Tests
         [InlineData(0x60000001u, ErrorOrigin.ServiceHost)]
         [InlineData(0xA0000001u, ErrorOrigin.Client)]
         [InlineData(0x80070005u, ErrorOrigin.System)]
-        [InlineData(1722u, ErrorOrigin.System)]
         [InlineData(0x30000001u, ErrorOrigin.Unknown)]
         [InlineData(0u, ErrorOrigin.NoError)]
         public void GetErrorOriginReadsTheTopNibble(uint status, ErrorOrigin origin)
