@@ -79,6 +79,6 @@ namespace Ixvevo.Bridge.Client
         internal static extern void RpcUserFreeMem(IntPtr ptr);
 
         [DllImport("NativeRpcClient", CharSet = CharSet.Unicode, EntryPoint = "RpcUserAllocMem", CallingConvention = CallingConvention.Cdecl)]
-        internal static extern void RpcUserAllocMem(uint size);
+        internal static extern IntPtr RpcUserAllocMem(uint size);
     }
 }

@@ -8,6 +8,7 @@ namespace Ixvevo.Bridge.Client
 	/// be called with the data returned by the command.
 	/// </summary>
 	/// <param name="data">XML that contains the command response.</param>
+	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
 	internal delegate void CommandCallback(
 	[MarshalAs(UnmanagedType.LPWStr)] string data);
 

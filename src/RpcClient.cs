@@ -6,6 +6,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Ixvevo.Bridge.Client
@@ -81,6 +82,8 @@ namespace Ixvevo.Bridge.Client
         private IntPtr ppContextHandle;
         // State of connection to endpoint
         private bool connectionOpen;
+        // Commands past the open check that still use the handles
+        private int runningCommands;
 
         // Logging 
         private IHsaEventSource Logger;
@@ -98,7 +101,7 @@ namespace Ixvevo.Bridge.Client
                 // GetOrAdd with a value argument builds a new RpcClient on every call, even on a
                 // cache hit. The extra instance is dropped, and its finalizer only logs, because
                 // it never opened or allocated anything. The key is the exact endpoint string.
-                return clients.GetOrAdd(rpcEndpoint, new RpcClient(rpcEndpoint));
+                return clients.GetOrAdd(rpcEndpoint, new RpcClient(rpcEndpoint, id));
             }
             // A null or empty endpoint yields null rather than an exception, so callers must check
             // the result.
@@ -123,13 +126,14 @@ namespace Ixvevo.Bridge.Client
         /// Constructor
         /// </summary>
         /// <param name="rpcEndpoint">supported endpoint name</param>
-        private RpcClient(string rpcEndpoint) 
+        /// <param name="id">the id passed to the server, may be null</param>
+        private RpcClient(string rpcEndpoint, string id = null) 
         {
             this.endpoint = rpcEndpoint;
             this.Logger = loggers.Value.ContainsKey(endpoint) ? loggers.Value[endpoint] : loggers.Value[DiagnosticsEndpoint] ;
 
-            // Every client identifies itself to the server with this fixed id.
-            this.clientId = "debug";
+            // Without an id from the caller the client identifies itself with this fixed id.
+            this.clientId = id ?? "debug";
 
             // default Handles
             pBindingHandle = IntPtr.Zero;
@@ -232,6 +236,11 @@ namespace Ixvevo.Bridge.Client
 
             lock (this)
             {
+                // Waits for running commands, which still use the handles closed and freed below.
+                while (runningCommands > 0)
+                {
+                    Monitor.Wait(this);
+                }
                 // The native close runs only for an open connection, but the slots below are freed
                 // in every case, including after a failed open.
                 if (connectionOpen)
@@ -283,8 +292,11 @@ namespace Ixvevo.Bridge.Client
                 {
                     // Forces OpenConnection past its already-open check. The same allocated slots
                     // are handed to the native open again.
-                    connectionOpen = false;
-                    OpenConnection();
+                    lock (this)
+                    {
+                        connectionOpen = false;
+                        OpenConnection();
+                    }
                     // The retry result replaces the first one. If the reopen failed, this returns
                     // ConnectionNotOpen. A second InvalidHandle is returned unchanged.
                     cr.Status = ExecuteCommand(serviceProvider, command, message, null, out cr.Message);
@@ -317,7 +329,8 @@ namespace Ixvevo.Bridge.Client
             }
 
             // Only the open check is under the lock. The native call below runs outside it, so
-            // commands on one client are not serialized by this class.
+            // commands on one client are not serialized by this class; CloseConnection waits for
+            // the commands counted here.
             lock (this)
             {
                 // check to see if connection is still open
@@ -326,6 +339,7 @@ namespace Ixvevo.Bridge.Client
                     Logger.Error(ClientErrors.Errors[ClientErrors.ConnectionNotOpen]);
                     return ClientErrors.ConnectionNotOpen;
                 }
+                runningCommands++;
             }
 
             // allocate space for result
@@ -338,6 +352,7 @@ namespace Ixvevo.Bridge.Client
             catch (OutOfMemoryException)
             {
                 Logger.Error(ClientErrors.Errors[ClientErrors.OutOfMemory]);
+                EndCommand();
                 return ClientErrors.OutOfMemory;
             }
 
@@ -388,9 +403,22 @@ namespace Ixvevo.Bridge.Client
             {
                 // The slot is always freed here. The string it pointed to was released above.
                 Marshal.FreeHGlobal(pResult);
+                EndCommand();
             }
 
             return err;
+        }
+
+        /// <summary>
+        /// Ends a command counted by ExecuteCommand and wakes a CloseConnection waiting for it.
+        /// </summary>
+        private void EndCommand()
+        {
+            lock (this)
+            {
+                runningCommands--;
+                Monitor.PulseAll(this);
+            }
         }
         /// <summary>
         /// Same single reconnect-and-retry on InvalidHandle as the async overload without a
@@ -405,8 +433,11 @@ namespace Ixvevo.Bridge.Client
             // on exit e.g crash os neglect this will be handled
             if (status == InvalidHandle)
             {
-                this.connectionOpen = false;
-                this.OpenConnection();
+                lock (this)
+                {
+                    this.connectionOpen = false;
+                    this.OpenConnection();
+                }
                 status = ExecuteCommand(serviceProvider, command, message, null, out response);
             }
             return status;

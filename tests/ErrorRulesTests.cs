@@ -46,7 +46,8 @@ namespace Ixvevo.Bridge.Client.Tests
 
             Assert.Equal("The specified service module name is invalid",
                          helper.GetMessageForStatus(ServiceHostErrors.HpServiceHostInvalidModuleName));
-            Assert.Null(helper.GetMessageForStatus(ServiceHostErrors.HPServiceHostNotReady));
+            Assert.Equal("Service host is not ready to serve requests",
+                         helper.GetMessageForStatus(ServiceHostErrors.HPServiceHostNotReady));
             Assert.Equal(RpcErrorHelper.UnknownApplicationError, helper.GetMessageForStatus(0x60000009));
             Assert.Equal(RpcErrorHelper.SystemError, helper.GetMessageForStatus(1722));
             Assert.Equal(RpcErrorHelper.Success, helper.GetMessageForStatus(0));

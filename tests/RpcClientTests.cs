@@ -71,6 +71,25 @@ namespace Ixvevo.Bridge.Client.Tests
         }
 
         [Fact]
+        public void CloseConnectionWaitsForARunningCommand()
+        {
+            RpcClient client = ServiceHost.OpenFresh(RpcClient.OmenEndpoint);
+            Task<int> closing = null;
+            bool closedDuringCommand = true;
+
+            int status = client.ExecuteCommand("Service", 1, Message, _ =>
+            {
+                closing = Task.Run(() => client.CloseConnection());
+                closedDuringCommand = closing.Wait(500);
+            }, out string response);
+
+            Assert.False(closedDuringCommand);
+            Assert.Equal(0, status);
+            Assert.Equal(Echo, response);
+            Assert.Equal(0, closing.Result);
+        }
+
+        [Fact]
         public void UnservedEndpointFailsToOpen()
         {
             RpcClient client = RpcClient.GetClientForEndpoint("NoSuchRpcEndpoint");

@@ -74,8 +74,7 @@ namespace Ixvevo.Bridge.Client.Error
 
                     break;
                 case ErrorOrigin.ServiceHost:
-                    // A code found with a null value stays null here, because only a missing key
-                    // falls back; HPServiceHostNotReady is stored with null.
+                    // Only a missing key falls back.
                     if (ServiceHostErrors.Errors.TryGetValue(status, out errMsg) == false)
                     {
                         errMsg = UnknownApplicationError;
@@ -93,8 +92,6 @@ namespace Ixvevo.Bridge.Client.Error
                     break;
             }
 
-            // Null can only come from a mapped null value, since every origin case assigns a
-            // message otherwise.
             return errMsg;
         }
     }

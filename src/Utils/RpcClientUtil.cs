@@ -153,7 +153,15 @@ namespace Ixvevo.Bridge.Client.Utils
 
                 if (rpccr.Status == ErrorParser.HpHsaSuccess)
                 {
-                    result = JsonUtils.GetResultFromResponse<T>(logger, methodName, rpccr, resultJsonName);
+                    try
+                    {
+                        result = JsonUtils.GetResultFromResponse<T>(logger, methodName, rpccr, resultJsonName);
+                    }
+                    catch (HsaClientException e)
+                    {
+                        // Thrown below, after the native reply and the slot are freed.
+                        exception = e;
+                    }
                 }
                 else
                 {
