@@ -127,7 +127,7 @@ namespace Ixvevo.Bridge.Client.Error
                 // Keeps the low 28 bits and replaces the top four with the mask. For example, 1
                 // becomes 0xA0000001, and an already tagged 0x20000005 is re-tagged as 0xA0000005.
                 // The casts wrap without a check.
-                return (int)((ulong)mask | ((uint)err & ErrorParser.HsaReservedBitMask));
+                return (int)(mask | ((uint)err & ErrorParser.HsaReservedBitMask));
             }
             else
             {
