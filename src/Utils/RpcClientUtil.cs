@@ -136,12 +136,8 @@ namespace Ixvevo.Bridge.Client.Utils
             // minumal error checking for native call
             if (status == ClientErrors.NativeRpcClientInternalError || status == ClientErrors.NativeRpcClientLoadLibraryFailed)
             {
-                RpcClientResult rpc;
-                rpc.Status = status;
-                rpc.Message = resultString;
-
-                string errMsg = utilHelper.GetErrorText(rpc.Status);
-                exception = utilHelper.GenerateException(methodName, errMsg, null, rpc.Status);
+                string errMsg = utilHelper.GetErrorText(status);
+                exception = utilHelper.GenerateException(methodName, errMsg, null, status);
             }
             else
             {
