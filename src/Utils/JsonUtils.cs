@@ -45,15 +45,15 @@ namespace Ixvevo.Bridge.Client.Utils
                     }
                     catch (Exception jsonConvertError)
                     {
-                        hse = uh.GenerateException(methodName, "unable to deserialize result object",
-                                                            jsonConvertError, 0,
+                        hse = uh.GenerateException(methodName, ClientErrors.ResultDeserializeErrorMessage,
+                                                            jsonConvertError, ErrorParser.HpHsaSuccess,
                                                             EventLevel.Warning);
                     }
                 }
                 else
                 {
-                    hse = uh.GenerateException(methodName, "result message is empty", 
-                                                            null, 0, 
+                    hse = uh.GenerateException(methodName, ClientErrors.ResultEmptyErrorMessage, 
+                                                            null, ErrorParser.HpHsaSuccess, 
                                                             EventLevel.Warning);
                 }
             }
@@ -61,7 +61,7 @@ namespace Ixvevo.Bridge.Client.Utils
             {
                 // With an empty message and hResult 0, GenerateException wraps the exception and
                 // logs its text instead.
-                hse = uh.GenerateException(methodName, "", exception, 0, EventLevel.Warning);
+                hse = uh.GenerateException(methodName, "", exception, ErrorParser.HpHsaSuccess, EventLevel.Warning);
             }
 
             if (hse != null)
