@@ -131,7 +131,6 @@ namespace Ixvevo.Bridge.Client.Utils
             // Read before the status check. For the two native client errors below, this pointer
             // is neither read as a string nor freed.
             IntPtr pResultDeref = Marshal.PtrToStructure<IntPtr>(pResult);
-            string resultString = string.Empty;
 
             // minumal error checking for native call
             if (status == ClientErrors.NativeRpcClientInternalError || status == ClientErrors.NativeRpcClientLoadLibraryFailed)
@@ -141,7 +140,7 @@ namespace Ixvevo.Bridge.Client.Utils
             }
             else
             {
-                resultString = Marshal.PtrToStringUni(pResultDeref);
+                string resultString = Marshal.PtrToStringUni(pResultDeref);
 
                 RpcClientResult rpccr;
                 rpccr.Status = status;
